@@ -92,7 +92,7 @@ public static class Player
         {
             Engine.Frame(Step);
             elapsed += Step;
-        } while (!Engine.quitRequested && (seconds != null ? elapsed < seconds - Step / 2 : Engine.Busy && elapsed < 30f));
+        } while (seconds != null ? elapsed < seconds - Step / 2 : Engine.Busy && elapsed < 30f);
         if (Engine.quitRequested) Console.WriteLine("Application.Quit: the program ends.");
         else Console.Write(Screen());
     }
@@ -112,7 +112,8 @@ public static class Player
         if (go.GetComponent<Button>() != null) seen.Add("[button]");
         if (go.GetComponent<TMP_Text>() is TMP_Text t) seen.Add("\"" + t.text.Replace("\n", "\n" + indent + "    ") + "\"");
         if (go.GetComponent<SpriteRenderer>() is SpriteRenderer r) seen.Add($"sprite {r.sprite?.name ?? "none"}");
-        if (go.GetComponent<Image>() is Image i && !i.color.Equals(Color.white)) seen.Add($"colour {i.color}");
+        if (go.GetComponent<Image>() is Image i && !i.color.Equals(Color.white) && i.color.a > 0f) seen.Add($"colour {i.color}");
+        if (go.transform.localPosition.x != 0f) seen.Add($"at x {go.transform.localPosition.x:0.0}");
         if (go.GetComponent<CanvasGroup>() is CanvasGroup g && g.alpha != 1f) seen.Add($"alpha {g.alpha:0.00}");
         if (go.GetComponent<MistakeAudioEffect>() is MistakeAudioEffect m)
             seen.Add(string.Join(", ", new[] { m.delayParam, m.decayParam, m.wetmixParam }

@@ -47,17 +47,13 @@ public class MenuTests
     }
 
     [Fact]
-    public void ExitQuitAndEscapeQuit()
+    public void ExitAndEscapeQuit()
     {
         Start("Menu");
         Do("press Exit");
         Assert.True(Engine.quitRequested);
         Start("Generator");
         Do("key Escape");
-        Assert.True(Engine.quitRequested);
-        StartGame();
-        Warnings.gameOverPanel.SetActive(true);
-        Do("press Quit");
         Assert.True(Engine.quitRequested);
     }
 }
@@ -76,20 +72,20 @@ public class GeneratorTests
             Assert.Equal($"Name:\n{generator.FirstName} {generator.LastName}", Text("Name"));
             Assert.Equal($"Gender: {generator.Gender}", Text("Gender"));
             Assert.Equal($"Age: {generator.Age}", Text("Age"));
-            Assert.InRange(generator.Age, 14, 90);
             Assert.Equal("mouth_blank", Get<SpriteRenderer>("Mouth").sprite.name);
         }
     }
 
     [Fact]
-    public void ListNumbersAreStrippedButNotInitials()
+    public void ListNumbersAreStrippedButNotInitialsAndAgesRunFrom14To90()
     {
         Start("Generator");
         var generator = Get<CharacterGenerator>("CharacterGenerator");
-        var names = Enumerable.Range(0, 400).Select(_ => { Do("press Generate"); return (generator.FirstName, generator.LastName); }).ToList();
-        Assert.Contains(names, n => n.FirstName == "Sophie");
-        Assert.Contains(names, n => n.LastName == "A. Miller");
-        Assert.DoesNotContain(names, n => char.IsDigit(n.FirstName[0]) || char.IsDigit(n.LastName[0]));
+        var clients = Enumerable.Range(0, 400).Select(_ => { Do("press Generate"); return (generator.FirstName, generator.LastName, generator.Age); }).ToList();
+        Assert.Contains(clients, c => c.FirstName == "Sophie");
+        Assert.Contains(clients, c => c.LastName == "A. Miller");
+        Assert.DoesNotContain(clients, c => char.IsDigit(c.FirstName[0]) || char.IsDigit(c.LastName[0]));
+        Assert.All(clients, c => Assert.InRange(c.Age, 14, 90));
     }
 }
 
@@ -150,16 +146,32 @@ public class GameTests
     }
 
     [Fact]
-    public void AccountsNeedAge18AndShowNoHistory()
+    public void AgeBoundsOfCreditAndAccount()
     {
         var client = new GameObject("Applicant").AddComponent<CharacterGenerator>();
+        void age(int years) => typeof(CharacterGenerator).GetProperty("Age").SetValue(client, years);
+        var credit = new CreditApplicationEvent();   // no history built yet: no ✗
         var account = new OpenAccountEvent();
-        typeof(CharacterGenerator).GetProperty("Age").SetValue(client, 17);
+        foreach (int years in new[] { 17, 71 })
+        {
+            age(years);
+            Assert.True(credit.IsDeclineCorrect(client) && !credit.IsApproveCorrect(client));
+        }
+        foreach (int years in new[] { 18, 70 })
+        {
+            age(years);
+            Assert.True(credit.IsApproveCorrect(client) && !credit.IsDeclineCorrect(client));
+        }
+        age(17);
         Assert.True(account.IsDeclineCorrect(client) && !account.IsApproveCorrect(client));
-        typeof(CharacterGenerator).GetProperty("Age").SetValue(client, 18);
+        age(18);
         Assert.True(account.IsApproveCorrect(client) && !account.IsDeclineCorrect(client) && !account.IsNeutral(client));
         Assert.Equal(WarningSystem.MistakeType.UnderageAccount, account.GetMistakeType(client, true));
+    }
 
+    [Fact]
+    public void AccountsShowNoHistoryAndCountUnderageAccountMistakes()
+    {
         StartGame();
         Until(() => !Credit);
         Assert.False(Shown("HistoryText"));

@@ -12,11 +12,13 @@ using Xunit;
 static class Play
 {
     public static StringWriter Log;
+    public static int Served;
 
     public static void Start(string scene)
     {
         Log = new StringWriter();
         Console.SetOut(Log);
+        Served = 0;
         Player.Start(scene);
     }
 
@@ -61,18 +63,26 @@ static class Play
         return (approve ? age && Crosses == 0 : !age || Crosses >= 2) ? 1 : -1;
     }
 
-    /// Serves the client with the decision and waits for the next one; the score change is checked.
-    public static void Decide(bool approve)
+    /// Approves or declines, checks the score, and runs the given seconds or until all is done.
+    public static void Press(bool approve, string seconds = "")
     {
         int expected = Score + Verdict(approve);
-        Do(approve ? "press Approve" : "press Decline");
+        Do((approve ? "press Approve " : "press Decline ") + seconds);
         Assert.Equal(expected, Score);
+        Served++;
+    }
+
+    /// Serves the client with the decision and waits for the next one.
+    public static void Decide(bool approve)
+    {
+        Press(approve);
         NextClient();
     }
 
     /// Serves clients rightly (declining the neutral ones) until one fits.
     public static void Until(Func<bool> fits)
     {
+        NextClient();
         for (int i = 0; i < 300 && !fits(); i++)
             Decide(Verdict(true) == 1);
         Assert.True(fits());
