@@ -49,8 +49,9 @@ public static class Scenes
 
         // Клиент и его карточка (slot1: видна, пока клиент у стойки)
         GameObject card = Obj("ClientCard", null, false);
-        CharacterGenerator generator = Client(Obj("CharacterGenerator"), card, Obj("Client", null, false));
-        NPCSlideAnimator client = generator.bodyRenderer.transform.parent.gameObject.AddComponent<NPCSlideAnimator>();
+        GameObject clientModel = Obj("Client", null, false);
+        CharacterGenerator generator = Client(Obj("CharacterGenerator"), card, clientModel);
+        var client = clientModel.AddComponent<NPCSlideAnimator>();
         client.slot1 = card;
 
         var events = Obj("EventManager").AddComponent<EventManager>();

@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 using Xunit;
 using static Play;
@@ -68,7 +67,7 @@ public class GeneratorTests
         for (int i = 0; i < 3; i++, Do("press Generate"))
         {
             string list = generator.Gender == "Male" ? "male_names" : "female_names";
-            Assert.Contains(File.ReadAllLines(Path.Combine("Resources", list + ".txt")), l => l.EndsWith(generator.FirstName));
+            Assert.Contains(File.ReadAllLines(Path.Combine(System.AppContext.BaseDirectory, "Resources", list + ".txt")), l => l.EndsWith(generator.FirstName));
             Assert.Equal($"Name:\n{generator.FirstName} {generator.LastName}", Text("Name"));
             Assert.Equal($"Gender: {generator.Gender}", Text("Gender"));
             Assert.Equal($"Age: {generator.Age}", Text("Age"));
