@@ -15,8 +15,6 @@ namespace UnityEngine
         public virtual string name { get; set; }
         internal bool destroyed;
 
-        public override string ToString() => name;
-
         /// Copies the object with its children and components and wakes the copy.
         public static GameObject Instantiate(GameObject original, Transform parent) => original.Clone(parent);
 
@@ -128,7 +126,7 @@ namespace UnityEngine
         private Transform _parent;
         public Vector3 localPosition;
 
-        public Transform parent { get => _parent; set => SetParent(value); }
+        public Transform parent => _parent;
 
         public void SetParent(Transform value)
         {
@@ -319,7 +317,7 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32 }
+    public enum KeyCode { None = 0, Escape = 27 }
 
     public static class Random
     {
@@ -354,8 +352,6 @@ namespace UnityEngine
             return new Vector3(current.x + (target.x - current.x) * k, current.y + (target.y - current.y) * k,
                                current.z + (target.z - current.z) * k);
         }
-
-        public override string ToString() => $"({x:0.0}, {y:0.0}, {z:0.0})";
     }
 
     public struct Color
