@@ -250,15 +250,16 @@ public class StoryNPCManager : MonoBehaviour
         string   secretaryKnot = _pendingSecretaryKnot;
         _pendingSecretaryKnot  = null;
 
-        if (current.npcAnimator != null)
-            current.npcAnimator.SlideOut(() => HandOffToSecretary(secretaryKnot));
-        else
-            HandOffToSecretary(secretaryKnot);
-
-        // The index and counter advance immediately, not when the slide-out ends.
+        // The index and counter advance before the handoff, which may show the next event at once.
         _storyNPCIndex++;
         _regularNPCCount = 0;
         PickNextTrigger();
+
+        // An object hidden by ShowStoryNPC cannot start the slide-out coroutine.
+        if (current.npcAnimator != null && current.npcAnimator.gameObject.activeInHierarchy)
+            current.npcAnimator.SlideOut(() => HandOffToSecretary(secretaryKnot));
+        else
+            HandOffToSecretary(secretaryKnot);
     }
 
     // ─── Передача управления секретарше после сюжетного NPC ──────────────────

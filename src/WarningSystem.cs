@@ -117,6 +117,9 @@ public class WarningSystem : MonoBehaviour
         _mistakeCount = 0;
         _wrongDeclineCount = 0;
         _clientsServed = 0;
+        _warningNPCActive = false;
+        _waitingForClick = false;
+        _currentLineIndex = 0;
         // Keys are copied to a list because assigning dictionary entries while enumerating Keys
         // would throw.
         foreach (var type in new List<MistakeType>(_mistakeStats.Keys))

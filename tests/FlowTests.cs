@@ -145,6 +145,17 @@ public class FlowTests
     }
 
     [Fact]
+    public void AStoryCharacterWithNoKnotIsSkippedAndTheClientsGoOn()
+    {
+        StartGame();
+        int quota = Quota();
+        Get<StoryNPCManager>("StoryNPCManager").storyNPCs[0].inkKnot = "";
+        for (int i = 1; i < quota; i++) Decide(Verdict(true) == 1);
+        Assert.False(Shown("Grandma"));
+        Assert.Equal(Quota() - 1, ClientsBeforeStory("Student"));
+    }
+
+    [Fact]
     public void ATaggedLineSendsTheSecretaryOnceAfterTheStoryCharacter()
     {
         StartGame();
