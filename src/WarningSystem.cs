@@ -119,7 +119,6 @@ public class WarningSystem : MonoBehaviour
         _clientsServed = 0;
         _warningNPCActive = false;
         _waitingForClick = false;
-        _currentLineIndex = 0;
         // Keys are copied to a list because assigning dictionary entries while enumerating Keys
         // would throw.
         foreach (var type in new List<MistakeType>(_mistakeStats.Keys))
