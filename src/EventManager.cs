@@ -190,7 +190,7 @@ public class EventManager : MonoBehaviour
     private bool IsGameOver()
     {
         if (warningSystem == null) return false;
-        // The game ends once WarningSystem reports 6 or more mistakes.
-        return warningSystem.GetMistakeCount() >= 6;
+        // The game ends once WarningSystem reports gameOverThreshold or more mistakes.
+        return warningSystem.GetMistakeCount() >= warningSystem.gameOverThreshold;
     }
 }
